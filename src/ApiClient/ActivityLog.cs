@@ -29,7 +29,7 @@ namespace ApiClient
             string category,
             string user,
             string host,
-            IList<SourceRecord> records,
+            IList<PrintDefaults> records,
             int copies,
             bool isPartial)
         {
@@ -45,7 +45,7 @@ namespace ApiClient
                 // Records whose type matches one of the names below count as sheets (reported as
                 // success); every other record, including one with no type, counts as a base
                 // (reported as errors).
-                if (IsNanoBackDropOnly(record.iGbhtyCbCdQQeYEAgkkNVpVeXCueA)) { totalSheets++; }
+                if (IsNanoBackDropOnly(record.ConfigurationInformation)) { totalSheets++; }
                 else { totalBases++; }
             }
 

@@ -97,7 +97,7 @@ namespace ApiClient
         /// Missing, blank or unreadable settings fall back to the default; a value that is present
         /// is returned trimmed.
         /// </summary>
-        private static string GetConfigOrDefault(string key, string defaultValue)
+        internal static string GetConfigOrDefault(string key, string defaultValue)
         {
             try
             {
@@ -114,7 +114,7 @@ namespace ApiClient
             }
         }
 
-        private static bool GetConfigOrDefaultBool(string key, bool defaultValue)
+        internal static bool GetConfigOrDefaultBool(string key, bool defaultValue)
         {
             // Accepts true/1/yes and false/0/no in any case; any other text gives the default, not
             // false.

@@ -148,11 +148,11 @@ public sealed partial class LicenseValidator
 				return new SessionResult(string.Empty, MinimumVersion, Endpoint, ServiceName, true, string.Empty);
 			}
 			AuthorizeApiResponse response = Owner.RequestAuthorization(encodedId, machineId, MinimumVersion, Endpoint, ServiceName, ResourcePath, RequestId);
-			if (response == null || !response.Ok)
+			if (response == null || !response.IsOk)
 			{
 				throw new LicenseException(Module.t<string>(3059545450u));
 			}
-			if (response.Authorized)
+			if (response.IsAllowed)
 			{
 				// Authorized without a reservation id is treated as a failure rather than as a
 				// session with no id.

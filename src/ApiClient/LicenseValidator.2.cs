@@ -204,7 +204,7 @@ namespace ApiClient
 
         private static ViewOptions CreateStatusOptions(LicenseValidator.RemoteStatusSnapshot snapshot)
         {
-            return new ViewOptions(DescribeStatus(snapshot), false, BuildStatusMessage(snapshot), Module.r<string>(1018104271u), GetActionLabel(snapshot), GetActionUrl(snapshot));
+            return new ViewOptions(DescribeStatus(snapshot), false, FormatStatusMessage(snapshot, BuildStatusReport(snapshot)), Module.r<string>(1018104271u), GetActionLabel(snapshot), GetActionUrl(snapshot));
         }
 
         private static ViewOptions CreateRetryOptions(LicenseValidator.RemoteStatusSnapshot snapshot, int seconds)

@@ -33,7 +33,7 @@ namespace ApiClient
 				status?.MonthlyRemaining ?? 0,
 				status?.TopupRemaining ?? 0,
 				status?.PlanName ?? string.Empty,
-				status != null ? DescribeSnapshot(status) : Module.p<string>(2259181590u),
+				status != null ? DescribeStatus(status) : Module.p<string>(2259181590u),
 				status?.UpgradeUrl ?? string.Empty,
 				status?.TopupUrl ?? string.Empty,
 				message ?? string.Empty,

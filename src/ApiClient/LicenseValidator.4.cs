@@ -29,7 +29,7 @@ namespace ApiClient
                 return 0;
             }
 
-            int validDays = GetValidDays(licenseStatus);
+            int validDays = GetOfflineGraceDays(licenseStatus);
             if (validDays < 1)
             {
                 return 0;

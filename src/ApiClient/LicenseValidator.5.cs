@@ -194,7 +194,7 @@ namespace ApiClient
             var state = new PrinterRefreshState();
             state.Owner = this;
             state.PrintConfigs = printConfigs;
-            RunLocked(new Action(state.RefreshPrinters));
+            RunLocked(new Action(state.RefreshStatus));
         }
 
         private static string[] GetPrinterNames()

@@ -104,13 +104,13 @@ namespace ApiClient
             // snapshot that is valid but not licensed.
             if (IsLicensed(snapshot))
             {
-                return BuildOptionsFromSnapshot(snapshot);
+                return CreateStatusOptions(snapshot);
             }
 
             if (IsSnapshotValid(snapshot))
             {
                 SaveStatusLog(encodedMachineId, machineId, snapshot);
-                return BuildOptionsFromSnapshot(snapshot);
+                return CreateStatusOptions(snapshot);
             }
 
             // The cache is read only when the remote fetch returned nothing. A snapshot that came
@@ -124,16 +124,16 @@ namespace ApiClient
                 {
                     // The cache age is passed on so the view can reflect how old the cached state
                     // is.
-                    return BuildCachedOptions(cachedSnapshot, cacheAge);
+                    return CreateRetryOptions(cachedSnapshot, cacheAge);
                 }
             }
 
-            // Local settings are the last fallback. The flag tells BuildFallbackOptions whether
+            // Local settings are the last fallback. The flag tells CreateConnectionErrorOptions whether
             // the service answered at all, so an offline machine and a rejected one can be shown
             // differently.
             if (IsMatchingSettings(encodedMachineId, machineId))
             {
-                return BuildFallbackOptions(encodedMachineId, machineId, snapshot != null);
+                return CreateConnectionErrorOptions(encodedMachineId, machineId, snapshot != null);
             }
 
             // Reached when no source confirms a licence. The last argument gives the user a URL

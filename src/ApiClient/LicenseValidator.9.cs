@@ -42,11 +42,11 @@ namespace ApiClient
 			{
 				get
 				{
-					return yOwERgsorugHTSevVUbCrgFIkpTC;
+					return code;
 				}
 				set
 				{
-					yOwERgsorugHTSevVUbCrgFIkpTC = value;
+					code = value;
 				}
 			}
 

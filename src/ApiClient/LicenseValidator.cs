@@ -40,7 +40,7 @@ namespace ApiClient
 		{
 			return FormatText(GetInvariantCulture(), Module.p<string>(1332183479U), new object[]
 			{
-				FormatPlanTitle(IsNullOrEmptyText(remoteStatusSnapshot.PlanName) ? negotiation.DestinationPath : remoteStatusSnapshot.PlanName),
+				CleanText(IsNullOrEmptyText(remoteStatusSnapshot.PlanName) ? negotiation.DestinationPath : remoteStatusSnapshot.PlanName),
 				FormatCountLabel(negotiation),
 				FormatOptionalValue(negotiation),
 				FormatStatusDetails(remoteStatusSnapshot, negotiation)

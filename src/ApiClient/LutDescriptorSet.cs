@@ -9,7 +9,7 @@ namespace ApiClient
 
         public byte SecondByte;
 
-        public ValueKind Encoding;
+        public ReferenceKind Encoding;
 
         public LutRange Range;
 

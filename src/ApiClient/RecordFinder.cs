@@ -4,39 +4,39 @@ namespace ApiClient
 {
     internal sealed class RecordFinder
     {
-        private readonly RecordMatcher matcher;
+        private readonly PatientEntryBuilder matcher;
 
         /// <summary>
         /// 어댑터를 초기화합니다.
         /// </summary>
         public RecordFinder()
-            : this(new RecordMatcher())
+            : this(new PatientEntryBuilder())
         {
         }
 
         /// <summary>
         /// 어댑터를 초기화합니다.
         /// </summary>
-        internal RecordFinder(RecordMatcher recordMatcher)
+        internal RecordFinder(PatientEntryBuilder recordMatcher)
         {
-            matcher = recordMatcher ?? new RecordMatcher();
+            matcher = recordMatcher ?? new PatientEntryBuilder();
         }
 
-        public FindResult FindRecord(RecordQuery query, System.Collections.Generic.IList<SourceRecord> records)
+        public PatientEntry FindRecord(FilmSessionManager query, System.Collections.Generic.IList<PrintDefaults> records)
         {
             // A result is returned as-is only when it is non-null, has a stamp, and reports
             // success.
-            FindResult result = matcher.Match(query, records);
-            if (result != null && result.HasStamp && result.Succeeded)
+            PatientEntry result = matcher.BuildEntry(query, records);
+            if (result != null && result.IsComplete && !result.NeedsReview)
             {
                 return result;
             }
 
             // Otherwise the matched record is kept when present, and an all-empty record is used
             // only when there is none.
-            var record = (result != null ? result.Record : null) ?? new TaggedRecord(string.Empty, string.Empty, string.Empty);
+            var record = (result != null ? result.Patient : null) ?? new TaggedRecord(string.Empty, string.Empty, string.Empty);
 
-            return new FindResult(record, Module.p<string>(1949759320u), true);
+            return new PatientEntry(record, Module.p<string>(1949759320u), true);
         }
     }
 }

@@ -87,7 +87,7 @@ namespace LogViewer
 		/// <param name="logEvent">The event to write.</param>
 		protected override void Write(LogEventInfo logEvent)
 		{
-			string logMessage = this.CompiledLayout.GetFormattedMessage(logEvent);
+			string logMessage = this.Layout.Render(logEvent);
 			RichTextBoxRowColoringRule matchingRule = null;
 
 			// Configured rules take priority, and only the first matching rule colours the row.

@@ -49,9 +49,9 @@ namespace Dicom.PrintScp
 
         private void InitializeDefaults()
         {
-            // A positive MainForm.tiQuPiVDrPeReHUIbWCguzeuqBDcA is appended to the title, e.g. 3
-            // adds "3"; zero or less adds nothing.
-            var testFlag = MainForm.tiQuPiVDrPeReHUIbWCguzeuqBDcA > 0 ? MainForm.tiQuPiVDrPeReHUIbWCguzeuqBDcA.ToString() : "";
+            // A positive MainForm.InstanceNumber is appended to the title, e.g. 3
+            // adds "3"; zero or less adds nothing, and nothing sets it, so it stays 0.
+            var testFlag = MainForm.InstanceNumber > 0 ? MainForm.InstanceNumber.ToString() : "";
             AETitle = Module.s<string>(1436092105u) + testFlag;
         }
 

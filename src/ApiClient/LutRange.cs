@@ -1,0 +1,9 @@
+namespace ApiClient
+{
+    /// <summary>
+    /// Field type of LutDescriptorSet.Range; nothing reads it.
+    /// </summary>
+    internal sealed class LutRange
+    {
+    }
+}
