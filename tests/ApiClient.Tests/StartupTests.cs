@@ -4,6 +4,9 @@ using System.Windows.Forms;
 using Dicom.PrintScp;
 using Xunit;
 
+// Windows Forms under Mono wants one window-owning test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ApiClient.Tests
 {
     public class StartupTests
