@@ -10,6 +10,21 @@ namespace Dicom.Data
     {
         private static readonly Dictionary<uint, string> _vrs = new Dictionary<uint, string>();
 
+        // Command group (PS3.7 E.1).
+        public static readonly DicomTag CommandGroupLength = Define(0x0000, 0x0000, "UL");
+        public static readonly DicomTag AffectedSOPClassUID = Define(0x0000, 0x0002, "UI");
+        public static readonly DicomTag RequestedSOPClassUID = Define(0x0000, 0x0003, "UI");
+        public static readonly DicomTag CommandField = Define(0x0000, 0x0100, "US");
+        public static readonly DicomTag MessageID = Define(0x0000, 0x0110, "US");
+        public static readonly DicomTag MessageIDBeingRespondedTo = Define(0x0000, 0x0120, "US");
+        public static readonly DicomTag CommandDataSetType = Define(0x0000, 0x0800, "US");
+        public static readonly DicomTag Status = Define(0x0000, 0x0900, "US");
+        public static readonly DicomTag ErrorComment = Define(0x0000, 0x0902, "LO");
+        public static readonly DicomTag AffectedSOPInstanceUID = Define(0x0000, 0x1000, "UI");
+        public static readonly DicomTag RequestedSOPInstanceUID = Define(0x0000, 0x1001, "UI");
+        public static readonly DicomTag AttributeIdentifierList = Define(0x0000, 0x1005, "AT");
+        public static readonly DicomTag ActionTypeID = Define(0x0000, 0x1008, "US");
+
         // Composite object identification.
         public static readonly DicomTag SOPClassUID = Define(0x0008, 0x0016, "UI");
         public static readonly DicomTag SOPInstanceUID = Define(0x0008, 0x0018, "UI");

@@ -1,6 +1,5 @@
 // Stand-in for the DICOM library's association types (mDCM-style API), written from their
-// callers. API SKELETON: the bodies are to be written.
-using System;
+// callers.
 using System.Collections.Generic;
 using System.Net;
 using Dicom.Data;
@@ -18,6 +17,13 @@ namespace Dicom.Network
     /// <summary>One proposed presentation context and the answer given to it.</summary>
     public class DcmPresContext
     {
+        // A context the service does not answer is rejected as not supported.
+        public DcmPresContext()
+        {
+            ProposedTransferSyntaxes = new List<DicomTransferSyntax>();
+            Result = DcmPresContextResult.RejectAbstractSyntaxNotSupported;
+        }
+
         public byte ID { get; set; }
 
         public DicomUID AbstractSyntax { get; set; }
@@ -32,6 +38,11 @@ namespace Dicom.Network
     /// <summary>The A-ASSOCIATE request of a peer, and the answers to its contexts.</summary>
     public class DcmAssociate
     {
+        public DcmAssociate()
+        {
+            PresentationContexts = new List<DcmPresContext>();
+        }
+
         public string CalledAE { get; set; }
 
         public string CallingAE { get; set; }
@@ -41,7 +52,32 @@ namespace Dicom.Network
         public IList<DcmPresContext> PresentationContexts { get; private set; }
 
         /// <summary>The abstract syntax of an accepted presentation context, or null.</summary>
-        public DicomUID GetAbstractSyntax(byte presentationID) { throw new NotImplementedException(); }
+        public DicomUID GetAbstractSyntax(byte presentationID)
+        {
+            foreach (DcmPresContext context in PresentationContexts)
+            {
+                if (context.ID == presentationID && context.Result == DcmPresContextResult.Accept)
+                    return context.AbstractSyntax;
+            }
+            return null;
+        }
+
+        // The peer's user information (PS3.8 D.3.3); a maximum PDU length of 0 means unlimited.
+        internal uint MaxPduLength { get; set; }
+
+        internal string ImplementationClassUID { get; set; }
+
+        internal string ImplementationVersion { get; set; }
+
+        internal DicomTransferSyntax GetTransferSyntax(byte presentationID)
+        {
+            foreach (DcmPresContext context in PresentationContexts)
+            {
+                if (context.ID == presentationID && context.AcceptedTransferSyntax != null)
+                    return context.AcceptedTransferSyntax;
+            }
+            return DicomTransferSyntax.ImplicitVRLittleEndian;
+        }
     }
 
     /// <summary>A DIMSE status (PS3.7 annex C) with its optional error comment.</summary>
