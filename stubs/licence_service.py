@@ -28,7 +28,11 @@ class RefusingHandler(http.server.BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(BODY)
 
-    do_GET = do_POST = do_PUT = do_PATCH = do_DELETE = refuse
+    def __getattr__(self, name):
+        # Any method, even one with a made-up name, is dispatched to do_<METHOD> and refused.
+        if name.startswith("do_"):
+            return self.refuse
+        raise AttributeError(name)
 
 
 if __name__ == "__main__":
