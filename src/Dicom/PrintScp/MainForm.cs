@@ -247,9 +247,20 @@ namespace Dicom.PrintScp
             }
         }
 
-        private static void OpenLink(object sender, LinkLabelLinkClickedEventArgs e)
+        /// <summary>
+        /// A machine with nothing to open the link with shows why instead of closing the program.
+        /// </summary>
+        private void OpenLink(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Process.Start((string)((LinkLabel)sender).Tag);
+            string url = (string)((LinkLabel)sender).Tag;
+            try
+            {
+                Process.Start(url);
+            }
+            catch (Exception ex)
+            {
+                labelMessage.Text = url + ": " + ex.Message;
+            }
         }
 
         private static string PickFile()
