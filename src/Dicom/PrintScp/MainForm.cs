@@ -55,17 +55,7 @@ namespace Dicom.PrintScp
             printersBox.Controls.Add(printerButtons);
             Controls.Add(printersBox);
 
-            FlowLayoutPanel licensePanel = new FlowLayoutPanel { Dock = DockStyle.Top, FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(8) };
-            foreach (Label label in new Label[] { labelLicenseCaption, labelLicenseHeader, labelLicenseFooter, linkLicenseAction })
-            {
-                label.AutoSize = true;
-                label.MaximumSize = new Size(690, 0);
-                licensePanel.Controls.Add(label);
-            }
-            labelLicenseCaption.Font = new Font(Font, FontStyle.Bold);
-            linkLicenseAction.LinkClicked += OpenLink;
-
-            FlowLayoutPanel actions = new FlowLayoutPanel { AutoSize = true };
+            FlowLayoutPanel actions = new FlowLayoutPanel();
             actions.Controls.Add(NewButton("Import licence file...", (sender, e) => { string path = PickFile(); if (path != null) ImportLicenseFile(path); }));
             actions.Controls.Add(NewButton("Apply recharge file...", (sender, e) => { string path = PickFile(); if (path != null) ApplyRechargeFile(path); }));
             actions.Controls.Add(NewButton("Request licence transfer", (sender, e) => RequestLicenseTransfer()));
@@ -73,13 +63,19 @@ namespace Dicom.PrintScp
             // Click comes only from the user, after the box has toggled; setting Checked in code
             // raises no Click.
             checkBoxStartup.Click += (sender, e) => SetStartWithWindows(checkBoxStartup.Checked);
-            licensePanel.Controls.Add(actions);
-            foreach (Label label in new Label[] { labelMessage, linkUpdate })
+
+            FlowLayoutPanel licensePanel = new FlowLayoutPanel { Dock = DockStyle.Top, FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(8) };
+            foreach (Control control in new Control[] { labelLicenseCaption, labelLicenseHeader, labelLicenseFooter, linkLicenseAction, actions, labelMessage, linkUpdate })
             {
-                label.AutoSize = true;
-                label.MaximumSize = new Size(690, 0);
-                licensePanel.Controls.Add(label);
+                control.AutoSize = true;
+                control.MaximumSize = new Size(690, 0);
+                // Messages and links may hold '&', which is text here, not a mnemonic.
+                if (control is Label label)
+                    label.UseMnemonic = false;
+                licensePanel.Controls.Add(control);
             }
+            labelLicenseCaption.Font = new Font(Font, FontStyle.Bold);
+            linkLicenseAction.LinkClicked += OpenLink;
             linkUpdate.LinkClicked += OpenLink;
             Controls.Add(licensePanel);
         }
