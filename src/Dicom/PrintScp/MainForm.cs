@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using ApiClient;
+using Dicom.Network;
 using LogViewer;
 using NLog;
 using NLog.Config;
@@ -31,6 +32,7 @@ namespace Dicom.PrintScp
         internal readonly ListView listPrinters = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false };
         internal readonly RichTextBox richTextBoxLog = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true };
         private readonly DicomRichTextBoxTarget logTarget;
+        private DcmServer<PrintScpService> server;
 
         public MainForm()
         {
@@ -91,12 +93,16 @@ namespace Dicom.PrintScp
             ShowLicenseState();
             ShowStartWithWindows();
             ShowUpdate();
+            // The print service answers modalities while the window is open.
+            server = new DcmServer<PrintScpService>(AppConfig2.Load().Port);
+            server.Start();
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             LogManager.Configuration.RemoveTarget(logTarget.Name);
             LogManager.ReconfigExistingLoggers();
+            server.Stop();
             base.OnFormClosed(e);
         }
 
