@@ -1,0 +1,27 @@
+using System.IO;
+using Xunit;
+
+namespace ApiClient.Tests
+{
+    public class UpdateCheckerTests
+    {
+        // The feed is read from the LogPath setting of App.config; ApiClient.exe is 1.0.0. The
+        // result carries 'newer' in IgnoreCase and 'mandatory' in WholeWords.
+        [Theory]
+        [InlineData("\"latest_version\":\"1.2.0\"", true, false)]
+        [InlineData("\"latest_version\":\"1.0.0.0\",\"mandatory\":true", false, true)]
+        public void FeedOfferingAnUpdateIsReported(string fields, bool hasUpdate, bool mandatory)
+        {
+            File.WriteAllText("update-feed.json", "{\"ok\":true,\"download_url\":\"http://127.0.0.1/a\"," + fields + "}");
+            WordColoringRuleData update = UpdateChecker.Instance.CheckForUpdate();
+            Assert.Equal(new[] { hasUpdate, mandatory }, new[] { update.IgnoreCase, update.WholeWords });
+        }
+
+        [Fact]
+        public void FeedWithoutANewerVersionGivesNothing()
+        {
+            File.WriteAllText("update-feed.json", "{\"ok\":true,\"download_url\":\"http://127.0.0.1/a\",\"latest_version\":\"1.0.0.0\"}");
+            Assert.Null(UpdateChecker.Instance.CheckForUpdate());
+        }
+    }
+}
