@@ -9,18 +9,6 @@ namespace ApiClient
         public SessionResult(string reservationId, int pages, string endpoint, string serviceName, bool offline, string detail)
             : base(reservationId, offline)
         {
-            Pages = pages;
-            Endpoint = endpoint ?? string.Empty;
-            ServiceName = serviceName ?? string.Empty;
-            Detail = detail ?? string.Empty;
         }
-
-        public int Pages { get; private set; }
-
-        public string Endpoint { get; private set; }
-
-        public string ServiceName { get; private set; }
-
-        public string Detail { get; private set; }
     }
 }

@@ -23,7 +23,7 @@ namespace Dicom.PrintScp
 
         public List<DicomPrintConfig> Printers = new List<DicomPrintConfig>();
 
-        public static string FilePath
+        private static string FilePath
         {
             get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "printers.json"); }
         }

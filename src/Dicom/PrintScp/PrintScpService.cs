@@ -69,11 +69,6 @@ namespace Dicom.PrintScp
             context.AcceptedTransferSyntax = syntax;
         }
 
-        protected override void OnReceiveReleaseRequest()
-        {
-            SendReleaseResponse();
-        }
-
         protected override void OnReceiveCEchoRequest(byte presentationID, ushort messageID)
         {
             SendCEchoResponse(presentationID, messageID, DcmStatus.Success);

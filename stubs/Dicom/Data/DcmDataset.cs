@@ -22,11 +22,6 @@ namespace Dicom.Data
             _syntax = syntax ?? DicomTransferSyntax.ImplicitVRLittleEndian;
         }
 
-        public DicomTransferSyntax InternalTransferSyntax
-        {
-            get { return _syntax; }
-        }
-
         public IEnumerable<DcmElement> Elements
         {
             get { return _elements.Values; }

@@ -26,11 +26,6 @@ namespace Dicom.Data
             get { return _explicitVR; }
         }
 
-        public bool IsBigEndian
-        {
-            get { return false; }
-        }
-
         // One of the supported syntaxes, or null.
         public static DicomTransferSyntax Lookup(DicomUID uid)
         {

@@ -8,11 +8,8 @@ namespace Dicom.Imaging
 {
     public static class ColorTable
     {
-        // 256 grays from white to black.
-        public static readonly Color[] Monochrome1 = Grays(true);
-
         // 256 grays from black to white.
-        public static readonly Color[] Monochrome2 = Grays(false);
+        public static readonly Color[] Monochrome2 = Grays();
 
         // Sets the palette of an indexed bitmap from the table.
         public static void Apply(Bitmap bitmap, Color[] lut)
@@ -39,13 +36,12 @@ namespace Dicom.Imaging
             return lut;
         }
 
-        private static Color[] Grays(bool reverse)
+        private static Color[] Grays()
         {
             Color[] lut = new Color[256];
             for (int i = 0; i < 256; i++)
             {
-                int v = reverse ? 255 - i : i;
-                lut[i] = Color.FromArgb(v, v, v);
+                lut[i] = Color.FromArgb(i, i, i);
             }
             return lut;
         }
