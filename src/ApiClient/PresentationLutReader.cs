@@ -101,7 +101,7 @@ namespace ApiClient
 			{
 				value = 0;
 			}
-			if (value > maxValue)
+			if (value > maxValue && _mode != ReferenceKind.LUTData)
 			{
 				value = maxValue;
 			}

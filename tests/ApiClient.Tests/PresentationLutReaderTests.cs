@@ -27,6 +27,8 @@ namespace ApiClient.Tests
             Assert.Equal(255, lut.MapValue(50, 4095));
             Assert.Equal(205, lut.MapValue(150, 4095));
             Assert.Equal(57, lut.MapValue(400, 4095));
+            // A value above the caller's range still indexes the table: entry 180.
+            Assert.Equal(76, lut.MapValue(280, 255));
         }
 
         [Fact]
