@@ -513,18 +513,20 @@ namespace ApiClient
                             for (int column = 0; column < columns; column++)
                             {
                                 Point location = new Point();
-                                location.Y = textHeader
-                                    ? bounds.Top + 24 + row * cellHeight
-                                    : bounds.Top + row * cellHeight;
+                                location.Y = bounds.Top + row * cellHeight;
                                 location.X = bounds.Left + column * cellWidth;
 
-                                // index counts every cell, so cells past the last image box keep
-                                // the page background, and boxes beyond the grid are not drawn.
+                                // index counts every cell, so cells past the last image box, or
+                                // of a box without pixel data, keep the page background, and
+                                // boxes beyond the grid are not drawn.
                                 if (index < page.ImageBoxes.Count)
                                 {
                                     ImageBox box = page.ImageBoxes[index];
                                     if (!box.ImageSequenceDataset.Contains(DicomTags.PixelData))
-                                        return;
+                                    {
+                                        index++;
+                                        continue;
+                                    }
 
                                     Rectangle cell = new Rectangle(location.X, location.Y, cellWidth - 4, cellHeight - 4);
                                     // Empty below 1 fills the cell with the same dark colour as
@@ -562,16 +564,17 @@ namespace ApiClient
                         for (int column = 0; column < columnsInRow; column++)
                         {
                             Point location = new Point();
-                            location.Y = textHeader
-                                ? bounds.Top + 24 + row * cellHeight
-                                : bounds.Top + row * cellHeight;
+                            location.Y = bounds.Top + row * cellHeight;
                             location.X = bounds.Left + column * cellWidth;
 
                             if (index < page.ImageBoxes.Count)
                             {
                                 ImageBox box = page.ImageBoxes[index];
                                 if (!box.ImageSequenceDataset.Contains(DicomTags.PixelData))
-                                    return;
+                                {
+                                    index++;
+                                    continue;
+                                }
 
                                 Rectangle cell = new Rectangle(location.X, location.Y, cellWidth - 4, cellHeight - 4);
                                 using (SolidBrush brush = new SolidBrush(_config.Empty < 1 ? Color.FromArgb(255, 2, 1, 3) : Color.White))
@@ -605,16 +608,17 @@ namespace ApiClient
                         for (int row = 0; row < rowsInColumn; row++)
                         {
                             Point location = new Point();
-                            location.Y = textHeader
-                                ? bounds.Top + 24 + row * cellHeight
-                                : bounds.Top + row * cellHeight;
+                            location.Y = bounds.Top + row * cellHeight;
                             location.X = bounds.Left + column * cellWidth;
 
                             if (index < page.ImageBoxes.Count)
                             {
                                 ImageBox box = page.ImageBoxes[index];
                                 if (box.ImageSequenceDataset == null)
-                                    return;
+                                {
+                                    index++;
+                                    continue;
+                                }
 
                                 Rectangle cell = new Rectangle(location.X, location.Y, cellWidth - 4, cellHeight - 4);
                                 using (SolidBrush brush = new SolidBrush(_config.Empty < 1 ? Color.FromArgb(255, 2, 1, 3) : Color.White))
