@@ -36,7 +36,7 @@ namespace ApiClient.Tests
         }
 
         [Fact]
-        public void GammaIsClampedToThreeAndANegativeOneBecomesOnePointTwo()
+        public void GammaIsClampedToThreeAndANegativeOrNonNumericOneBecomesOnePointTwo()
         {
             DicomPrintConfig printer = new DicomPrintConfig();
             using (PrinterSettingsForm form = new PrinterSettingsForm(printer))
@@ -45,6 +45,9 @@ namespace ApiClient.Tests
                 gamma.Text = "4.5";
                 Assert.Equal(new object[] { "3.00", 3f }, new object[] { gamma.Text, printer.Gamma });
                 gamma.Text = "-2";
+                Assert.Equal(new object[] { "1.20", 1.2f }, new object[] { gamma.Text, printer.Gamma });
+                gamma.Text = "2";
+                gamma.Text = "2x";
                 Assert.Equal(new object[] { "1.20", 1.2f }, new object[] { gamma.Text, printer.Gamma });
             }
         }

@@ -80,7 +80,7 @@ namespace Dicom.PrintScp
 		/// <summary>
 		/// Builds the footer group in code and places it below the designer layout. It grows the
 		/// client height from 403 to 443 and moves OK and Cancel from y 367 to y 405 so they stay
-		/// below the new group.
+		/// beside the new group, below the designer layout.
 		/// </summary>
 		private void InitializeFooterControls()
 		{
@@ -411,13 +411,15 @@ namespace Dicom.PrintScp
 		private void textBoxGamma_TextChanged(object sender, EventArgs e)
 		{
 			// Assigning Text here re-enters this handler. The inner call completes the parse and
-			// the store before this one continues. Negative or blank input becomes 1.20.
-			if (textBoxGamma.Text.StartsWith("-") || string.IsNullOrWhiteSpace(textBoxGamma.Text))
+			// the store before this one continues. Negative, blank or non-numeric input becomes
+			// 1.20.
+			string decimals = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+			float gamma;
+			if (textBoxGamma.Text.StartsWith("-") || !float.TryParse(textBoxGamma.Text.Replace(",", decimals).Replace(".", decimals), out gamma))
 			{
 				textBoxGamma.Text = "1.20";
 			}
 
-			string decimals = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 			// 3.00 matches the track bar's Maximum of 300. Larger values would make the
 			// trackBarGamma.Value assignment below throw.
 			if (float.Parse(textBoxGamma.Text.Replace(",", decimals).Replace(".", decimals)) > 3d)
