@@ -62,6 +62,14 @@ namespace ApiClient
             }
         }
 
+        public static string UpdateUrl
+        {
+            get
+            {
+                return GetConfigOrDefault("UpdateUrl", string.Empty);
+            }
+        }
+
         public static string StoragePath
         {
             get

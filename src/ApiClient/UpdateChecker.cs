@@ -36,7 +36,7 @@ namespace ApiClient
                 using (var wc = new WebClient())
                 {
                     wc.Headers[HttpRequestHeader.Accept] = "application/json";
-                    json = wc.DownloadString(AppConfig.LogPath);
+                    json = wc.DownloadString(AppConfig.UpdateUrl);
                 }
                 var co = JsonConvert.DeserializeObject<VersionResponse>(json);
                 // Both LatestVersion and DownloadUrl are required; MinimumVersion, Sha256 and

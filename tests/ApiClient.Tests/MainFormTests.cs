@@ -97,14 +97,14 @@ namespace ApiClient.Tests
         [Fact]
         public void ANewerVersionInTheFeedShowsWithItsDownloadLink()
         {
-            File.WriteAllText(AppConfig.LogPath, "{\"ok\":true,\"latest_version\":\"99.0\",\"download_url\":\"http://127.0.0.1/setup.exe\"}");
+            File.WriteAllText(AppConfig.UpdateUrl, "{\"ok\":true,\"latest_version\":\"99.0\",\"download_url\":\"http://127.0.0.1/setup.exe\"}");
             using (MainForm form = new MainForm())
             {
                 form.ShowUpdate();
                 Assert.Contains("99.0", form.linkUpdate.Text);
                 Assert.Equal("http://127.0.0.1/setup.exe", form.linkUpdate.Tag);
             }
-            File.Delete(AppConfig.LogPath);
+            File.Delete(AppConfig.UpdateUrl);
         }
     }
 }

@@ -5,7 +5,7 @@ namespace ApiClient.Tests
 {
     public class UpdateCheckerTests
     {
-        // The feed is read from the LogPath setting of App.config; ApiClient.exe is 1.0.0. The
+        // The feed is read from the UpdateUrl setting of App.config; ApiClient.exe is 1.0.0. The
         // result carries 'newer' in IgnoreCase and 'mandatory' in WholeWords.
         [Theory]
         [InlineData("\"latest_version\":\"1.2.0\"", true, false)]
