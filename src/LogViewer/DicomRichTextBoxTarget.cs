@@ -142,9 +142,8 @@ namespace LogViewer
 			// highlight row
 			rtbx.SelectionBackColor = StringToRtfColor(rule.BackgroundColor, rtbx.BackColor);
 			rtbx.SelectionColor = StringToRtfColor(rule.FontColor, rtbx.ForeColor);
-			// XOR toggles the rule's style bits, so a style the current font already has is
-			// switched off.
-			rtbx.SelectionFont = new Font(rtbx.SelectionFont, rtbx.SelectionFont.Style ^ rule.Style);
+			// Each row takes the rule's style, whatever the style of the row before it.
+			rtbx.SelectionFont = new Font(rtbx.SelectionFont, rule.Style);
 
 			rtbx.AppendText(logMessage + "\n");
 
@@ -173,7 +172,7 @@ namespace LogViewer
 
 			Color c = Color.FromName(name);
 
-			if (c == Color.Empty)
+			if (!c.IsKnownColor)
 				return defaultColor;
 
 			return c;
