@@ -39,9 +39,9 @@ namespace ApiClient
                 throw new InvalidOperationException(StringDecoder.Decode(Module.r<string>(3055256037u)));
             }
 
-            // The record must carry a stamp. This is checked before any file or directory work
-            // begins.
-            if (record == null || record.HasStamp == false)
+            // The record must carry a name and a birth date. This is checked before any file or
+            // directory work begins.
+            if (record == null || record.HasNameAndBirthDate == false)
             {
                 throw new InvalidOperationException(StringDecoder.Decode(Module.r<string>(4175292671u)));
             }

@@ -40,9 +40,9 @@ namespace ApiClient
                     { "username", username },
                     { "password", password },
                     { "display_filename", displayFileName ?? string.Empty },
-                    { "title", patient != null ? patient.RawKey : string.Empty },
-                    { "first_name", patient != null ? patient.Label : string.Empty },
-                    { "dob", patient != null ? patient.Timestamp : string.Empty },
+                    { "title", patient != null ? patient.PatientName : string.Empty },
+                    { "first_name", patient != null ? patient.PatientId : string.Empty },
+                    { "dob", patient != null ? patient.BirthDate : string.Empty },
                     { "content_type", contentType ?? "application/pdf" }
                 });
         }

@@ -36,14 +36,14 @@ namespace ApiClient
         }
 
         /// <summary>
-        /// Completeness depends only on the record's stamp. NeedsReview is a separate flag.
+        /// Completeness depends only on the record having a name and a birth date. NeedsReview is a separate flag.
         /// </summary>
         public bool IsComplete
         {
             get
             {
                 if (Patient != null)
-                    return Patient.HasStamp;
+                    return Patient.HasNameAndBirthDate;
                 return false;
             }
         }

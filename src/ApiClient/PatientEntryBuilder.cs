@@ -45,8 +45,9 @@ namespace ApiClient
             }
 
             var patient = new TaggedRecord(state.PatientName, state.PatientId, state.BirthDate);
-            // Review is needed when the record lacks its stamp or any two sources disagreed.
-            bool needsReview = !patient.HasStamp || state.ReviewRequired;
+            // Review is needed when the record lacks a name or a birth date, or any two sources
+            // disagreed.
+            bool needsReview = !patient.HasNameAndBirthDate || state.ReviewRequired;
             
             return new PatientEntry(patient, state.Key, needsReview);
         }

@@ -22,11 +22,11 @@ namespace ApiClient
             matcher = recordMatcher ?? new PatientEntryBuilder();
         }
 
-        public PatientEntry FindRecord(FilmSessionManager query, System.Collections.Generic.IList<PrintDefaults> records)
+        public PatientEntry FindRecord(FilmSessionManager session, System.Collections.Generic.IList<PrintDefaults> filmBoxes)
         {
-            // A result is returned as-is only when it is non-null, has a stamp, and reports
-            // success.
-            PatientEntry result = matcher.BuildEntry(query, records);
+            // A result is returned as-is only when it is non-null, has a name and a birth date,
+            // and reports success.
+            PatientEntry result = matcher.BuildEntry(session, filmBoxes);
             if (result != null && result.IsComplete && !result.NeedsReview)
             {
                 return result;

@@ -19,8 +19,8 @@ namespace ApiClient
         {
             string text = string.Join("\n", new string[]
             {
-                record.Label + " (" + record.RawKey + ")",
-                record.Timestamp,
+                record.PatientId + " (" + record.PatientName + ")",
+                record.BirthDate,
                 result.Location,
                 result.Identifier,
                 result.Reference,

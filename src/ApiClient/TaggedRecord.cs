@@ -11,33 +11,33 @@ namespace ApiClient
     /// </summary>
     public sealed class TaggedRecord
     {
-        public TaggedRecord(string rawKey, string label, string timestamp)
+        public TaggedRecord(string patientName, string patientId, string birthDate)
         {
-            RawKey = rawKey ?? string.Empty;
-            Label = label ?? string.Empty;
-            // The date is normalized once here, so Timestamp is either an 8-digit string, a
+            PatientName = patientName ?? string.Empty;
+            PatientId = patientId ?? string.Empty;
+            // The date is normalized once here, so BirthDate is either an 8-digit string, a
             // formatted parse result, or empty.
-            Timestamp = NormalizeDate(timestamp);
+            BirthDate = NormalizeDate(birthDate);
         }
 
-        public string RawKey { get; private set; }
+        public string PatientName { get; private set; }
 
-        public string Label { get; private set; }
+        public string PatientId { get; private set; }
 
-        public string Timestamp { get; private set; }
+        public string BirthDate { get; private set; }
 
-        public string Identifier
+        public string FamilyName
         {
             get
             {
-                if (IsBlank(RawKey))
+                if (IsBlank(PatientName))
                 {
                     return string.Empty;
                 }
 
                 // The text before the first caret wins; later caret segments are only used
                 // indirectly through the whitespace fallback below.
-                string[] parts = SplitBy(RawKey, new[] { '^' });
+                string[] parts = SplitBy(PatientName, new[] { '^' });
                 if (parts.Length == 0)
                 {
                     return string.Empty;
@@ -50,7 +50,7 @@ namespace ApiClient
 
                 // When the first segment is blank (for example "^Smith John"), the last
                 // space-separated word of the whole key is used, carets included.
-                string[] words = SplitWithOptions(TrimText(RawKey), new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] words = SplitWithOptions(TrimText(PatientName), new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length == 0)
                 {
                     return string.Empty;
@@ -63,15 +63,15 @@ namespace ApiClient
         /// <summary>
         /// 유효성 확인합니다.
         /// </summary>
-        public bool HasStamp
+        public bool HasNameAndBirthDate
         {
             get
             {
-                // Both the identifier and the normalized date must be non-blank; an unparseable
+                // Both the family name and the normalized date must be non-blank; an unparseable
                 // date alone makes this false.
-                if (!IsBlank(Identifier))
+                if (!IsBlank(FamilyName))
                 {
-                    return !IsBlank(Timestamp);
+                    return !IsBlank(BirthDate);
                 }
 
                 return false;
@@ -79,12 +79,12 @@ namespace ApiClient
         }
 
         /// <summary>
-        /// Yields exactly three letters A to Z followed by Timestamp, for example identifier
+        /// Yields exactly three letters A to Z followed by BirthDate, for example family name
         /// "Émile" and "20240105" give "EMI20240105".
         /// </summary>
         public string BuildSortKey()
         {
-            string text = ToUpperText(RemoveDiacritics(Identifier));
+            string text = ToUpperText(RemoveDiacritics(FamilyName));
             StringBuilder builder = NewBuilder(3);
 
             for (int index = 0; index < LengthOf(text); index++)
@@ -103,14 +103,14 @@ namespace ApiClient
                 }
             }
 
-            // Short or letterless identifiers are padded, so "Li" becomes "LIX" and an empty
-            // identifier becomes "XXX".
+            // Short or letterless family names are padded, so "Li" becomes "LIX" and an empty
+            // family name becomes "XXX".
             while (BuilderLength(builder) < 3)
             {
                 AppendChar(builder, 'X');
             }
 
-            return Concat(ToText(builder), Timestamp);
+            return Concat(ToText(builder), BirthDate);
         }
 
         private static string NormalizeDate(string value)
@@ -137,7 +137,7 @@ namespace ApiClient
             }
 
             // Any input neither form accepts, including blank input, becomes empty, which makes
-            // HasStamp false.
+            // HasNameAndBirthDate false.
             return string.Empty;
         }
 

@@ -18,7 +18,7 @@ namespace ApiClient.Tests
         public void RecordKeysOnTheFamilyNameWithoutDiacriticsPaddedToThreeLetters()
         {
             TaggedRecord record = new TaggedRecord(" Émile ^Zola", "P1", " 20241399 ");
-            Assert.Equal("Émile", record.Identifier);
+            Assert.Equal("Émile", record.FamilyName);
             Assert.Equal("EMI20241399", record.BuildSortKey());
             // A blank first part takes the last word, caret and all; letters short of three pad with X.
             Assert.Equal("LIX19991231", new TaggedRecord("^Li", "", "19991231").BuildSortKey());
@@ -35,17 +35,17 @@ namespace ApiClient.Tests
             PatientEntry entry = new PatientEntryBuilder().BuildEntry(session, new[] { film });
 
             Assert.True(entry.NeedsReview);
-            Assert.Equal(new[] { "DOE^JOHN", "P1" }, new[] { entry.Patient.RawKey, entry.Patient.Label });
+            Assert.Equal(new[] { "DOE^JOHN", "P1" }, new[] { entry.Patient.PatientName, entry.Patient.PatientId });
         }
 
         [Fact]
         public void FinderFallsBackToAReviewEntryKeepingTheRecord()
         {
-            // No birth date: the record has no stamp.
+            // No birth date: the record is not complete.
             PatientEntry entry = new RecordFinder().FindRecord(new FilmSessionManager(DicomUID.Generate(), Patient("DOE^JOHN", "P1", "")), null);
             Assert.True(entry.NeedsReview);
             Assert.Equal(Module.p<string>(1949759320u), entry.PatientKey);
-            Assert.Equal("DOE^JOHN", entry.Patient.RawKey);
+            Assert.Equal("DOE^JOHN", entry.Patient.PatientName);
         }
     }
 }
