@@ -38,22 +38,22 @@ namespace ApiClient
                     wc.Headers[HttpRequestHeader.Accept] = "application/json";
                     json = wc.DownloadString(AppConfig.UpdateUrl);
                 }
-                var co = JsonConvert.DeserializeObject<VersionResponse>(json);
+                var response = JsonConvert.DeserializeObject<VersionResponse>(json);
                 // Both LatestVersion and DownloadUrl are required; MinimumVersion, Sha256 and
                 // ReleaseNotes may be missing.
-                if (co == null || !co.Succeeded || string.IsNullOrWhiteSpace(co.LatestVersion) || string.IsNullOrWhiteSpace(co.DownloadUrl)) return null;
+                if (response == null || !response.Succeeded || string.IsNullOrWhiteSpace(response.LatestVersion) || string.IsNullOrWhiteSpace(response.DownloadUrl)) return null;
 
                 System.Version currentVer = GetCurrentVersion();
-                System.Version servVer = ParseVersion(co.LatestVersion);
-                System.Version minVer = ParseVersion(co.MinimumVersion);
+                System.Version servVer = ParseVersion(response.LatestVersion);
+                System.Version minVer = ParseVersion(response.MinimumVersion);
 
                 // An unparseable server version never counts as an update, e.g. "1.2.x" parses to
                 // null.
                 bool hasUpdate = servVer != null && currentVer != null && servVer.CompareTo(currentVer) > 0;
-                bool forceUpdate = co.Mandatory || (currentVer != null && minVer != null && currentVer.CompareTo(minVer) < 0);
+                bool forceUpdate = response.Mandatory || (currentVer != null && minVer != null && currentVer.CompareTo(minVer) < 0);
                 if (!hasUpdate && !forceUpdate) return null;
 
-                return new WordColoringRuleData(hasUpdate, forceUpdate, co.LatestVersion, co.MinimumVersion, co.DownloadUrl, co.Sha256, co.ReleaseNotes);
+                return new WordColoringRuleData(hasUpdate, forceUpdate, response.LatestVersion, response.MinimumVersion, response.DownloadUrl, response.Sha256, response.ReleaseNotes);
             }
             catch (Exception ex) { Debug.Log.Warn("Update check failed: " + ex.Message); return null; }
         }

@@ -1,7 +1,8 @@
 namespace ApiClient
 {
 	/// <summary>
-	/// Describes a rule for coloring words in the log output.
+	/// The outcome of an update check: whether a newer or a required version is out, and where
+	/// to get it.
 	/// </summary>
 	public sealed class WordColoringRuleData
 	{
@@ -9,30 +10,30 @@ namespace ApiClient
 		/// Only this assembly can create instances, and the properties cannot be changed
 		/// afterwards.
 		/// </summary>
-		internal WordColoringRuleData(bool ignoreCase, bool wholeWords, string fontColor, string backgroundColor, string style, string pattern, string condition)
+		internal WordColoringRuleData(bool hasUpdate, bool forceUpdate, string latestVersion, string minimumVersion, string downloadUrl, string sha256, string releaseNotes)
 		{
-			IgnoreCase = ignoreCase;
-			WholeWords = wholeWords;
+			HasUpdate = hasUpdate;
+			ForceUpdate = forceUpdate;
 			// Null inputs become empty strings, so none of the string properties is ever null.
-			FontColor = fontColor ?? string.Empty;
-			BackgroundColor = backgroundColor ?? string.Empty;
-			Style = style ?? string.Empty;
-			Pattern = pattern ?? string.Empty;
-			Condition = condition ?? string.Empty;
+			LatestVersion = latestVersion ?? string.Empty;
+			MinimumVersion = minimumVersion ?? string.Empty;
+			DownloadUrl = downloadUrl ?? string.Empty;
+			Sha256 = sha256 ?? string.Empty;
+			ReleaseNotes = releaseNotes ?? string.Empty;
 		}
 
-		public bool IgnoreCase { get; private set; }
+		public bool HasUpdate { get; private set; }
 
-		public bool WholeWords { get; private set; }
+		public bool ForceUpdate { get; private set; }
 
-		public string FontColor { get; private set; }
+		public string LatestVersion { get; private set; }
 
-		public string BackgroundColor { get; private set; }
+		public string MinimumVersion { get; private set; }
 
-		public string Style { get; private set; }
+		public string DownloadUrl { get; private set; }
 
-		public string Pattern { get; private set; }
+		public string Sha256 { get; private set; }
 
-		public string Condition { get; private set; }
+		public string ReleaseNotes { get; private set; }
 	}
 }

@@ -6,7 +6,7 @@ namespace ApiClient.Tests
     public class UpdateCheckerTests
     {
         // The feed is read from the UpdateUrl setting of App.config; ApiClient.exe is 1.0.0. The
-        // result carries 'newer' in IgnoreCase and 'mandatory' in WholeWords.
+        // result carries 'newer' in HasUpdate and 'mandatory' in ForceUpdate.
         [Theory]
         [InlineData("\"latest_version\":\"1.2.0\"", true, false)]
         [InlineData("\"latest_version\":\"1.0.0.0\",\"mandatory\":true", false, true)]
@@ -14,7 +14,7 @@ namespace ApiClient.Tests
         {
             File.WriteAllText("update-feed.json", "{\"ok\":true,\"download_url\":\"http://127.0.0.1/a\"," + fields + "}");
             WordColoringRuleData update = UpdateChecker.Instance.CheckForUpdate();
-            Assert.Equal(new[] { hasUpdate, mandatory }, new[] { update.IgnoreCase, update.WholeWords });
+            Assert.Equal(new[] { hasUpdate, mandatory }, new[] { update.HasUpdate, update.ForceUpdate });
         }
 
         [Fact]

@@ -232,8 +232,8 @@ namespace Dicom.PrintScp
             linkUpdate.Visible = update != null;
             if (update != null)
             {
-                linkUpdate.Text = "Version " + update.FontColor + " is available: " + update.Style;
-                linkUpdate.Tag = update.Style;
+                linkUpdate.Text = "Version " + update.LatestVersion + " is available: " + update.DownloadUrl;
+                linkUpdate.Tag = update.DownloadUrl;
             }
         }
 
