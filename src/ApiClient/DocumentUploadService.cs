@@ -59,7 +59,7 @@ namespace ApiClient
             var timestamp = DateTime.UtcNow.ToString(Module.s<string>(85320696u), CultureInfo.InvariantCulture);
             var responseFilePath = Path.Combine(targetDirectory, Module.q<string>(4003314805u) + timestamp + Module.p<string>(1884095133u));
             var outputFilePath = Path.Combine(targetDirectory, Module.t<string>(3714896149u) + timestamp + Module.r<string>(3867662549u));
-            // The same key is passed to the formatter and stored as the result's Location.
+            // The same key is passed to the formatter and stored as the result's SortKey.
             var sortKey = record.BuildSortKey();
 
             try
@@ -205,31 +205,31 @@ namespace ApiClient
     }
 
     /// <summary>
-    /// Null strings are stored as empty, so readers never see null. ByteCount is 0 when nothing was
-    /// uploaded.
+    /// Null strings are stored as empty, so readers never see null. StorageBytes is 0 when nothing
+    /// was uploaded.
     /// </summary>
     public sealed class UploadResult
     {
-        public UploadResult(string fileName, string location, string identifier, string reference, string token, int byteCount)
+        public UploadResult(string fileName, string sortKey, string downloadUrl, string username, string password, int storageBytes)
         {
             FileName = fileName ?? string.Empty;
-            Location = location ?? string.Empty;
-            Identifier = identifier ?? string.Empty;
-            Reference = reference ?? string.Empty;
-            Token = token ?? string.Empty;
-            ByteCount = byteCount;
+            SortKey = sortKey ?? string.Empty;
+            DownloadUrl = downloadUrl ?? string.Empty;
+            Username = username ?? string.Empty;
+            Password = password ?? string.Empty;
+            StorageBytes = storageBytes;
         }
 
         public string FileName { get; private set; }
 
-        public string Location { get; private set; }
+        public string SortKey { get; private set; }
 
-        public string Identifier { get; private set; }
+        public string DownloadUrl { get; private set; }
 
-        public string Reference { get; private set; }
+        public string Username { get; private set; }
 
-        public string Token { get; private set; }
+        public string Password { get; private set; }
 
-        public int ByteCount { get; private set; }
+        public int StorageBytes { get; private set; }
     }
 }

@@ -21,10 +21,10 @@ namespace ApiClient
             {
                 record.PatientId + " (" + record.PatientName + ")",
                 record.BirthDate,
-                result.Location,
-                result.Identifier,
-                result.Reference,
-                result.Token
+                result.SortKey,
+                result.DownloadUrl,
+                result.Username,
+                result.Password
             });
             using (PrintDocument document = new PrintDocument())
             using (Font font = new Font(FontFamily.GenericSansSerif, 12f))
