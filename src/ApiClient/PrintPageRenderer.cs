@@ -85,24 +85,24 @@ namespace ApiClient
             return _config.CallingAE ?? string.Empty;
         }
 
-        public PatientEntry CreateFilmSession()
+        public PatientEntry BuildPatientEntry()
         {
             return new PatientEntryBuilder().BuildEntry(_session, _pages);
         }
 
-        public PatientEntry CreateFilmBox()
+        public PatientEntry FindPatientEntry()
         {
             return new RecordFinder().FindRecord(_session, _pages);
         }
 
-        public void ConnectPreviewDialog()
+        public void ShowLicenseStatus()
         {
             try
             {
                 ViewOptions options = LicenseValidator.Instance.GetStateSnapshot();
                 MainForm form = Application.OpenForms.OfType<MainForm>().FirstOrDefault();
                 if (form != null)
-                    form.ShowLicenseStatus(options.Caption, options.IsVisible, options.Header, options.Footer, options.Prefix, options.Suffix);
+                    form.ShowLicenseStatus(options.Caption, options.IsVisible, options.Header, options.Footer, options.ActionLabel, options.ActionUrl);
             }
             catch (Exception)
             {
@@ -186,13 +186,13 @@ namespace ApiClient
             }
         }
 
-        public UploadResult SaveFilmToTempFile(string title, string category)
+        public UploadResult UploadFilm(string title, string category)
         {
             string storageDirectory = AppConfig2.Load().StoragePath;
             if (!Directory.Exists(storageDirectory))
                 Directory.CreateDirectory(storageDirectory);
 
-            PatientEntry entry = CreateFilmBox();
+            PatientEntry entry = FindPatientEntry();
             // Fails before anything is printed when no complete record is found. An entry flagged
             // for review is still printed and uploaded, only with a warning.
             if (entry == null || !entry.IsComplete)

@@ -2,18 +2,18 @@ namespace ApiClient
 {
     /// <summary>
     /// What the main window shows of the licence state: a caption, whether the state is in order,
-    /// a header and footer text, and an action link with its label (Prefix) and URL (Suffix).
+    /// a header and footer text, and an action link with its label and URL.
     /// </summary>
     public sealed class ViewOptions
     {
-        public ViewOptions(string caption, bool isVisible, string header, string footer, string prefix, string suffix)
+        public ViewOptions(string caption, bool isVisible, string header, string footer, string actionLabel, string actionUrl)
         {
             Caption = caption;
             IsVisible = isVisible;
             Header = header;
             Footer = footer;
-            Prefix = prefix;
-            Suffix = suffix;
+            ActionLabel = actionLabel;
+            ActionUrl = actionUrl;
         }
 
         public string Caption { get; private set; }
@@ -24,8 +24,8 @@ namespace ApiClient
 
         public string Footer { get; private set; }
 
-        public string Prefix { get; private set; }
+        public string ActionLabel { get; private set; }
 
-        public string Suffix { get; private set; }
+        public string ActionUrl { get; private set; }
     }
 }

@@ -40,7 +40,7 @@ namespace ApiClient.Tests
             MainForm form = new MainForm();
             form.Show();
             ViewOptions state = Licence.GetStateSnapshot();
-            Assert.Equal(new[] { state.Caption, state.Header, state.Footer, state.Prefix, state.Suffix },
+            Assert.Equal(new[] { state.Caption, state.Header, state.Footer, state.ActionLabel, state.ActionUrl },
                 new[] { form.labelLicenseCaption.Text, form.labelLicenseHeader.Text, form.labelLicenseFooter.Text, form.linkLicenseAction.Text, (string)form.linkLicenseAction.Tag });
             Dicom.Debug.Log.Error("film failed");
             RichTextBox log = form.richTextBoxLog;

@@ -99,7 +99,7 @@ namespace ApiClient.Tests
         public void FilmSessionAndFilmBoxGiveThePatientOfTheFilm()
         {
             PrintPageRenderer film = Film();
-            foreach (PatientEntry entry in new[] { film.CreateFilmSession(), film.CreateFilmBox() })
+            foreach (PatientEntry entry in new[] { film.BuildPatientEntry(), film.FindPatientEntry() })
             {
                 Assert.False(entry.NeedsReview);
                 Assert.Equal("DOE19700101", entry.Patient.BuildSortKey());

@@ -107,18 +107,18 @@ namespace Dicom.PrintScp
         }
 
         /// <summary>
-        /// Shows the licence state; isVisible marks a licence in order, and the link's text is
-        /// prefix and its target suffix.
+        /// Shows the licence state; isVisible marks a licence in order, and the link shows
+        /// actionLabel and opens actionUrl.
         /// </summary>
-        public void ShowLicenseStatus(string caption, bool isVisible, string header, string footer, string prefix, string suffix)
+        public void ShowLicenseStatus(string caption, bool isVisible, string header, string footer, string actionLabel, string actionUrl)
         {
             labelLicenseCaption.Text = caption;
             labelLicenseCaption.ForeColor = isVisible ? Color.DarkGreen : Color.DarkRed;
             labelLicenseHeader.Text = header;
             labelLicenseFooter.Text = footer;
-            linkLicenseAction.Text = prefix;
-            linkLicenseAction.Tag = suffix;
-            linkLicenseAction.Visible = !string.IsNullOrEmpty(suffix);
+            linkLicenseAction.Text = actionLabel;
+            linkLicenseAction.Tag = actionUrl;
+            linkLicenseAction.Visible = !string.IsNullOrEmpty(actionUrl);
         }
 
         internal void ShowLicenseState()
@@ -126,7 +126,7 @@ namespace Dicom.PrintScp
             try
             {
                 ViewOptions state = LicenseValidator.Instance.GetStateSnapshot();
-                ShowLicenseStatus(state.Caption, state.IsVisible, state.Header, state.Footer, state.Prefix, state.Suffix);
+                ShowLicenseStatus(state.Caption, state.IsVisible, state.Header, state.Footer, state.ActionLabel, state.ActionUrl);
             }
             catch (Exception ex)
             {

@@ -272,7 +272,7 @@ namespace Dicom.PrintScp
             {
                 try
                 {
-                    renderer.SaveFilmToTempFile(session.InstanceUid.UID, renderer.GetCalledAeTitle());
+                    renderer.UploadFilm(session.InstanceUid.UID, renderer.GetCalledAeTitle());
                 }
                 catch (Exception ex)
                 {
@@ -280,7 +280,7 @@ namespace Dicom.PrintScp
                 }
             }
 
-            renderer.ConnectPreviewDialog();
+            renderer.ShowLicenseStatus();
             return status;
         }
     }
