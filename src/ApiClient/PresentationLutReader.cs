@@ -177,7 +177,7 @@ namespace ApiClient
 		{
 			// Works on 0..1. With apply true (10^x-1)/9 maps 128 to about 64. With false
 			// log10(1+9x) maps 128 to about 190. Both keep 0 and 255 fixed.
-			double num = (double)(int)x / 255.0;
+			double num = x / 255.0;
 			double curve;
 			if (apply)
 			{
@@ -207,7 +207,7 @@ namespace ApiClient
 			}
 			// Rounds to the nearest byte, e.g. 2048 of 4095 gives 127.5, which rounds to 128.
 			// Results outside 0..255 are clamped.
-			double num = (double)x * 255.0 / (double)maxLut;
+			double num = x * 255.0 / maxLut;
 			if (num >= 255.0)
 			{
 				return byte.MaxValue;

@@ -669,7 +669,7 @@ namespace ApiClient
             }
 
             // Footer text is placed from the width and height only, not from the bounds origin.
-            PointF footerPoint = new PointF((float)(bounds.Width - 70), (float)(bounds.Height - 20));
+            PointF footerPoint = new PointF(bounds.Width - 70, bounds.Height - 20);
             using (Font footerFont = new Font("", 4f, FontStyle.Bold))
             {
                 e.Graphics.DrawString("", footerFont, Brushes.Gray, footerPoint);
@@ -876,7 +876,7 @@ namespace ApiClient
                 string uid = referenced.SequenceItems[0].Dataset.GetString(DicomTags.ReferencedSOPInstanceUID, string.Empty);
                 if (string.IsNullOrEmpty(uid))
                 {
-                    Dicom.Debug.Log.Warn("", (object)page.InstanceUid);
+                    Dicom.Debug.Log.Warn("", page.InstanceUid);
                     return null;
                 }
 
@@ -884,7 +884,7 @@ namespace ApiClient
                 if (_presentationLuts.TryGetValue(uid, out lut))
                     return lut;
 
-                Dicom.Debug.Log.Warn("", (object)page.InstanceUid, (object)uid);
+                Dicom.Debug.Log.Warn("", page.InstanceUid, uid);
                 return null;
             }
 
@@ -902,7 +902,7 @@ namespace ApiClient
             }
             catch (Exception ex)
             {
-                Dicom.Debug.Log.Warn("", (object)page.InstanceUid, (object)ex.Message);
+                Dicom.Debug.Log.Warn("", page.InstanceUid, ex.Message);
                 return null;
             }
         }
@@ -1003,7 +1003,7 @@ namespace ApiClient
                 return;
 
             DcmPixelData pixelData = new DcmPixelData(dataset);
-            long pixelCount = (long)pixelData.ImageWidth * (long)pixelData.ImageHeight;
+            long pixelCount = (long)pixelData.ImageWidth * pixelData.ImageHeight;
             Dicom.Utility.PinnedIntArray pinnedPixels = null;
             Bitmap bitmap = null;
             try
@@ -1028,7 +1028,7 @@ namespace ApiClient
                     DensityLut densityLut = CreateDensityLut(page, box, lut);
                     byte[] pixels = pixelData.BitsAllocated == 8
                         ? MapPixels(pixelData.GetFrameDataU8(0), lut, densityLut, reverse)
-                        : MapPixels(pixelData.GetFrameDataU16(0), (int)pixelData.BitsStored, lut, densityLut, reverse);
+                        : MapPixels(pixelData.GetFrameDataU16(0), pixelData.BitsStored, lut, densityLut, reverse);
 
                     if (pixels == null || pixelCount <= 0 || pixels.LongLength < pixelCount)
                         return;
@@ -1043,7 +1043,7 @@ namespace ApiClient
                         palette = Dicom.Imaging.ColorTable.LoadLUT(_config.Profile);
                     Dicom.Imaging.ColorTable.Apply(bitmap, palette ?? Dicom.Imaging.ColorTable.Monochrome2);
 
-                    BitmapData data = bitmap.LockBits(new Rectangle(0, 0, (int)pixelData.ImageWidth, (int)pixelData.ImageHeight), ImageLockMode.ReadWrite, PixelFormat.Format8bppIndexed);
+                    BitmapData data = bitmap.LockBits(new Rectangle(0, 0, pixelData.ImageWidth, pixelData.ImageHeight), ImageLockMode.ReadWrite, PixelFormat.Format8bppIndexed);
                     try
                     {
                         IntPtr pointer = data.Scan0;
@@ -1077,7 +1077,7 @@ namespace ApiClient
                 // padding on each side and centred. Example: a 262 × 196 cell and a 512 × 512
                 // image give scale 0.383 and a 196 × 196 fit. That is drawn at 192 × 192, offset
                 // 35 and 2 units.
-                double scale = Math.Min((double)height / (double)bitmap.Height, (double)width / (double)bitmap.Width);
+                double scale = Math.Min((double)height / bitmap.Height, (double)width / bitmap.Width);
                 int drawWidth = (int)(bitmap.Width * scale) - padding * 2;
                 int drawHeight = (int)(bitmap.Height * scale) - padding * 2;
                 int x = location.X + (width - drawWidth) / 2;
@@ -1185,7 +1185,7 @@ namespace ApiClient
                 if (maxValue < 1)
                     return 0;
 
-                double ratio = (double)value / (double)maxValue;
+                double ratio = (double)value / maxValue;
                 if (ratio < 0d)
                     ratio = 0d;
                 if (ratio > 1d)

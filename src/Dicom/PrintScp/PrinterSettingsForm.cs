@@ -61,13 +61,13 @@ namespace Dicom.PrintScp
 			// Each Value must lie inside the control's Minimum..Maximum, which is -10..10 here and
 			// -100..100 for hue, or the assignment throws. Each assignment also fires
 			// ValueChanged, which moves the paired track bar.
-			numericUpDownContrast.Value = (decimal)_printerConfig.Contrast;
-			numericUpDownBrightness.Value = (decimal)_printerConfig.Brightness;
-			numericUpDownHue.Value = (decimal)_printerConfig.Hue;
+			numericUpDownContrast.Value = _printerConfig.Contrast;
+			numericUpDownBrightness.Value = _printerConfig.Brightness;
+			numericUpDownHue.Value = _printerConfig.Hue;
 			// Setting the text fires textBoxGamma_TextChanged. That handler clamps the value,
 			// writes Gamma back and positions the gamma track bar.
 			textBoxGamma.Text = _printerConfig.Gamma.ToString();
-			numericUpDownSharpness.Value = (decimal)_printerConfig.Sharpness;
+			numericUpDownSharpness.Value = _printerConfig.Sharpness;
 			textBoxHeader.Text = _printerConfig.Header;
 			comboBoxColorAuto.SelectedIndex = _printerConfig.ColorAuto;
 			comboBoxBorder.SelectedIndex = _printerConfig.Border;
@@ -206,7 +206,7 @@ namespace Dicom.PrintScp
 		/// </summary>
 		private void trackBarContrast_Scroll(object sender, EventArgs e)
 		{
-			numericUpDownContrast.Value = (decimal)trackBarContrast.Value;
+			numericUpDownContrast.Value = trackBarContrast.Value;
 		}
 
 		private void numericUpDownContrast_ValueChanged(object sender, EventArgs e)
@@ -217,7 +217,7 @@ namespace Dicom.PrintScp
 
 		private void trackBarBrightness_Scroll(object sender, EventArgs e)
 		{
-			numericUpDownBrightness.Value = (decimal)trackBarBrightness.Value;
+			numericUpDownBrightness.Value = trackBarBrightness.Value;
 		}
 
 		private void numericUpDownBrightness_ValueChanged(object sender, EventArgs e)
@@ -236,7 +236,7 @@ namespace Dicom.PrintScp
 		private void trackBarHue_Scroll(object sender, EventArgs e)
 		{
 			_printerConfig.Hue = trackBarHue.Value;
-			numericUpDownHue.Value = (decimal)trackBarHue.Value;
+			numericUpDownHue.Value = trackBarHue.Value;
 		}
 
 		private void comboBoxEmpty_SelectedIndexChanged(object sender, EventArgs e)
@@ -246,7 +246,7 @@ namespace Dicom.PrintScp
 
 		private void trackBarSharpness_Scroll(object sender, EventArgs e)
 		{
-			numericUpDownSharpness.Value = (decimal)trackBarSharpness.Value;
+			numericUpDownSharpness.Value = trackBarSharpness.Value;
 		}
 
 		private void numericUpDownSharpness_ValueChanged(object sender, EventArgs e)
@@ -264,7 +264,7 @@ namespace Dicom.PrintScp
 		{
 			// Both assignments write config values back into controls. The Sharpness one fires
 			// ValueChanged, which stores the value again and moves the track bar.
-			numericUpDownSharpness.Value = (decimal)_printerConfig.Sharpness;
+			numericUpDownSharpness.Value = _printerConfig.Sharpness;
 			textBoxHeader.Text = _printerConfig.Header;
 			string decimals = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 			_printerConfig.AETitle = textBoxAETitle.Text;
