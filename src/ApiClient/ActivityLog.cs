@@ -74,20 +74,20 @@ namespace ApiClient
         /// <summary>
         /// Case-insensitive match against a fixed set of names; null or empty never matches.
         /// </summary>
-        private static bool IsNanoBackDropOnly(string isn)
+        private static bool IsNanoBackDropOnly(string configurationInformation)
         {
-            if (string.IsNullOrEmpty(isn)) return false;
+            if (string.IsNullOrEmpty(configurationInformation)) return false;
 
-            if (isn.Equals("NanoDry_Mammo_V1", StringComparison.OrdinalIgnoreCase))
+            if (configurationInformation.Equals("NanoDry_Mammo_V1", StringComparison.OrdinalIgnoreCase))
                 return true;
-            if (isn.Equals("NanoDry_Mammo_M1", StringComparison.OrdinalIgnoreCase))
+            if (configurationInformation.Equals("NanoDry_Mammo_M1", StringComparison.OrdinalIgnoreCase))
                 return true;
-            if (isn.Equals("Apeiron", StringComparison.OrdinalIgnoreCase))
+            if (configurationInformation.Equals("Apeiron", StringComparison.OrdinalIgnoreCase))
                 return true;
-            return isn.Equals("BACKDROP", StringComparison.OrdinalIgnoreCase);
+            return configurationInformation.Equals("BACKDROP", StringComparison.OrdinalIgnoreCase);
         }
 
-        public static void AppendEntry(string dir, LogEntry entry)
+        public static void AppendEntry(string path, LogEntry entry)
         {
             // Entries with nothing processed are dropped, so no line is written and nothing
             // reaches the application log.
@@ -101,11 +101,10 @@ namespace ApiClient
                 // this process cannot both see a missing file and both write the header.
                 lock (_logLock) // protect file writes
                 {
-                    // Despite its name, dir is the full path of the log file that the writer opens
-                    // in append mode.
-                    bool exists = File.Exists(dir);
+                    // The writer opens the log file in append mode.
+                    bool exists = File.Exists(path);
 
-                    using (StreamWriter writer = new StreamWriter(dir, true))
+                    using (StreamWriter writer = new StreamWriter(path, true))
                     {
                         if (!exists)
                         {

@@ -50,11 +50,11 @@ namespace ApiClient
 			_mode = ReferenceKind.LUTData;
 			// Only the first sequence item is used. A descriptor without exactly three values, or
 			// empty LUT data, makes the constructor throw.
-			int[] array = ReadDescriptor(GetItemDataset(GetSequenceItems(sequence)[0]));
+			int[] descriptor = ReadDescriptor(GetItemDataset(GetSequenceItems(sequence)[0]));
 			// A first descriptor value of 0 means 65536 entries, since 65536 cannot fit the field.
-			_entryCount = ((array[0] != 0) ? array[0] : 65536);
-			_firstMappedValue = array[1];
-			_bitsPerEntry = array[2];
+			_entryCount = ((descriptor[0] != 0) ? descriptor[0] : 65536);
+			_firstMappedValue = descriptor[1];
+			_bitsPerEntry = descriptor[2];
 			_lutData = ReadLutData(GetItemDataset(GetSequenceItems(sequence)[0]));
 		}
 
@@ -154,38 +154,38 @@ namespace ApiClient
 			return ScaleToByte(_lutData[index], maxLut);
 		}
 
-		private byte ApplyShape(byte x)
+		private byte ApplyShape(byte value)
 		{
 			string lutShape = LutShape;
 			if (StringEquals(lutShape, Module.q<string>(2132399160u)))
 			{
-				return x;
+				return value;
 			}
 			if (StringEquals(lutShape, Module.t<string>(2446270899u)))
 			{
-				return ApplyCurve(x, apply: true);
+				return ApplyCurve(value, exponential: true);
 			}
 			if (StringEquals(lutShape, Module.p<string>(833839971u)))
 			{
-				return ApplyCurve(x, apply: false);
+				return ApplyCurve(value, exponential: false);
 			}
 			// Unrecognized shape names pass the scaled value through unchanged.
-			return x;
+			return value;
 		}
 
-		private static byte ApplyCurve(byte x, bool apply)
+		private static byte ApplyCurve(byte value, bool exponential)
 		{
-			// Works on 0..1. With apply true (10^x-1)/9 maps 128 to about 64. With false
+			// Works on 0..1. With exponential true (10^x-1)/9 maps 128 to about 64. With false
 			// log10(1+9x) maps 128 to about 190. Both keep 0 and 255 fixed.
-			double num = x / 255.0;
+			double ratio = value / 255.0;
 			double curve;
-			if (apply)
+			if (exponential)
 			{
-				curve = (ComputePower(10.0, num) - 1.0) / 9.0;
+				curve = (ComputePower(10.0, ratio) - 1.0) / 9.0;
 			}
 			else
 			{
-				curve = ComputeLog10(1.0 + 9.0 * num);
+				curve = ComputeLog10(1.0 + 9.0 * ratio);
 			}
 			int result = (int)RoundValue(curve * 255.0);
 			if (result > 255)
@@ -199,7 +199,7 @@ namespace ApiClient
 			return (byte)result;
 		}
 
-		private static byte ScaleToByte(int x, int maxLut)
+		private static byte ScaleToByte(int value, int maxLut)
 		{
 			if (maxLut < 1)
 			{
@@ -207,21 +207,21 @@ namespace ApiClient
 			}
 			// Rounds to the nearest byte, e.g. 2048 of 4095 gives 127.5, which rounds to 128.
 			// Results outside 0..255 are clamped.
-			double num = x * 255.0 / maxLut;
-			if (num >= 255.0)
+			double scaled = value * 255.0 / maxLut;
+			if (scaled >= 255.0)
 			{
 				return byte.MaxValue;
 			}
-			if (num <= 0.0)
+			if (scaled <= 0.0)
 			{
 				return 0;
 			}
-			return (byte)RoundValue(num);
+			return (byte)RoundValue(scaled);
 		}
 
-		private static int[] ReadDescriptor(DcmDataset x)
+		private static int[] ReadDescriptor(DcmDataset dataset)
 		{
-			object[] valueObjectArray = GetValueObjects(FindElement(x, DicomTags.LUTDescriptor));
+			object[] valueObjectArray = GetValueObjects(FindElement(dataset, DicomTags.LUTDescriptor));
 			if (valueObjectArray == null || valueObjectArray.Length != 3)
 			{
 				throw CreateInvalidOperationException(Module.p<string>(2729330185u));
@@ -234,9 +234,9 @@ namespace ApiClient
 			return array;
 		}
 
-		private static ushort[] ReadLutData(DcmDataset x)
+		private static ushort[] ReadLutData(DcmDataset dataset)
 		{
-			object[] valueObjectArray = GetValueObjects(FindElement(x, DicomTags.LUTData));
+			object[] valueObjectArray = GetValueObjects(FindElement(dataset, DicomTags.LUTData));
 			if (valueObjectArray == null || valueObjectArray.Length == 0)
 			{
 				throw CreateInvalidOperationException(Module.q<string>(2808107167u));
@@ -249,44 +249,44 @@ namespace ApiClient
 			return array;
 		}
 
-		internal static ArgumentNullException CreateArgumentNullException(string param0)
+		internal static ArgumentNullException CreateArgumentNullException(string paramName)
 		{
-			return new ArgumentNullException(param0);
+			return new ArgumentNullException(paramName);
 		}
 
-		internal static DcmDataset CloneDataset(DcmDataset self)
+		internal static DcmDataset CloneDataset(DcmDataset dataset)
 		{
-			return self.Clone();
+			return dataset.Clone();
 		}
 
-		internal static string GetStringValue(DcmDataset self, DicomTag tag, string def)
+		internal static string GetStringValue(DcmDataset dataset, DicomTag tag, string defaultValue)
 		{
-			return self.GetString(tag, def);
+			return dataset.GetString(tag, defaultValue);
 		}
 
-		internal static DcmItemSequence GetSequence(DcmDataset self, DicomTag tag)
+		internal static DcmItemSequence GetSequence(DcmDataset dataset, DicomTag tag)
 		{
-			return self.GetSQ(tag);
+			return dataset.GetSQ(tag);
 		}
 
-		internal static bool IsEmptyString(string self)
+		internal static bool IsEmptyString(string text)
 		{
-			return string.IsNullOrEmpty(self);
+			return string.IsNullOrEmpty(text);
 		}
 
-		internal static IList<DcmItemSequenceItem> GetSequenceItems(DcmItemSequence self)
+		internal static IList<DcmItemSequenceItem> GetSequenceItems(DcmItemSequence sequence)
 		{
-			return self.SequenceItems;
+			return sequence.SequenceItems;
 		}
 
-		internal static DcmDataset GetItemDataset(DcmItemSequenceItem self)
+		internal static DcmDataset GetItemDataset(DcmItemSequenceItem item)
 		{
-			return self.Dataset;
+			return item.Dataset;
 		}
 
-		internal static bool StringEquals(string self, string value)
+		internal static bool StringEquals(string text, string value)
 		{
-			return self == value;
+			return text == value;
 		}
 
 		internal static double ComputeLog10(double d)
@@ -299,19 +299,19 @@ namespace ApiClient
 			return Math.Pow(x, y);
 		}
 
-		internal static double RoundValue(double self)
+		internal static double RoundValue(double value)
 		{
-			return Math.Round(self);
+			return Math.Round(value);
 		}
 
-		internal static DcmElement FindElement(DcmDataset self, DicomTag tag)
+		internal static DcmElement FindElement(DcmDataset dataset, DicomTag tag)
 		{
-			return self.GetElement(tag);
+			return dataset.GetElement(tag);
 		}
 
-		internal static object[] GetValueObjects(DcmElement self)
+		internal static object[] GetValueObjects(DcmElement element)
 		{
-			return self.GetValueObjectArray();
+			return element.GetValueObjectArray();
 		}
 
 		internal static InvalidOperationException CreateInvalidOperationException(string message)

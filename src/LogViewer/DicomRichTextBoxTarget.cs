@@ -17,10 +17,9 @@ namespace LogViewer
 	{
 		private RichTextBox _richTextBox;
 		/// <summary>
-		/// Despite the name, this caps the character count, not the line count; once TextLength
-		/// exceeds it, the oldest text is cut back.
+		/// Caps the character count; once TextLength exceeds it, the oldest text is cut back.
 		/// </summary>
-		private int _maxLines = 1048576;
+		private int _maxLength = 1048576;
 		private bool _useDefaultRowColoringRules;
 		private RichTextBoxRowColoringRuleCollection _rowColoringRules = new RichTextBoxRowColoringRuleCollection();
 		private RichTextBoxWordColoringRuleCollection _wordColoringRules = new RichTextBoxWordColoringRuleCollection();
@@ -149,12 +148,12 @@ namespace LogViewer
 
 			int textLength = rtbx.TextLength;
 			// check if maximum number of characters have been exceeded
-			if (textLength > _maxLines)
+			if (textLength > _maxLength)
 			{
 				// The box is left read-only after trimming, whatever its state was before.
 				rtbx.ReadOnly = false;
 				// Delete the specified number of characters from the start of the RichTextBox control
-				rtbx.Select(0, textLength - (int)(_maxLines * 0.8) /*keep some lines*/);
+				rtbx.Select(0, textLength - (int)(_maxLength * 0.8) /*keep some lines*/);
 				// Replace the selected text with an empty string
 				rtbx.SelectedText = "";
 				rtbx.ReadOnly = true;

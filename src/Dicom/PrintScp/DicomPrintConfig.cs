@@ -51,8 +51,8 @@ namespace Dicom.PrintScp
         {
             // A positive MainForm.InstanceNumber is appended to the title, e.g. 3
             // adds "3"; zero or less adds nothing, and nothing sets it, so it stays 0.
-            var testFlag = MainForm.InstanceNumber > 0 ? MainForm.InstanceNumber.ToString() : "";
-            AETitle = Module.s<string>(1436092105u) + testFlag;
+            var instanceSuffix = MainForm.InstanceNumber > 0 ? MainForm.InstanceNumber.ToString() : "";
+            AETitle = Module.s<string>(1436092105u) + instanceSuffix;
         }
 
 

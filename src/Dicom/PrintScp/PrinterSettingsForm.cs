@@ -137,30 +137,30 @@ namespace Dicom.PrintScp
 		/// The four-part check exists because IPAddress.TryParse also accepts shorter forms such as
 		/// "10.1". Only dotted four-part text reaches TryParse.
 		/// </summary>
-		public bool IsValidIpAddress(string saveTo)
+		public bool IsValidIpAddress(string text)
 		{
-			if (string.IsNullOrWhiteSpace(saveTo))
+			if (string.IsNullOrWhiteSpace(text))
 				return false;
-			if (saveTo.Split(new char[] { '.' }).Length != 4)
+			if (text.Split(new char[] { '.' }).Length != 4)
 				return false;
 
 			System.Net.IPAddress address = null;
-			return System.Net.IPAddress.TryParse(saveTo, out address);
+			return System.Net.IPAddress.TryParse(text, out address);
 		}
 
 		private void buttonPrinterSettings_Click(object sender, EventArgs e)
 		{
-			System.Windows.Forms.PrintDialog printer = new System.Windows.Forms.PrintDialog();
-			printer.UseEXDialog = true; // Use the appropriate dialog box
+			System.Windows.Forms.PrintDialog printDialog = new System.Windows.Forms.PrintDialog();
+			printDialog.UseEXDialog = true; // Use the appropriate dialog box
 
 			// Passing the current settings makes the dialog open on the printer already
 			// configured.
 			if (_printerConfig.PrinterSettings != null)
-				printer.PrinterSettings = _printerConfig.PrinterSettings;
+				printDialog.PrinterSettings = _printerConfig.PrinterSettings;
 
-			if (printer.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
+			if (printDialog.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
 			{
-				_printerConfig.PrinterSettings = printer.PrinterSettings;
+				_printerConfig.PrinterSettings = printDialog.PrinterSettings;
 				textBoxPrinterName.Text = _printerConfig.PrinterName;
 
 				// Get a list of all the paper sources for the currently selected printer.
@@ -266,7 +266,7 @@ namespace Dicom.PrintScp
 			// ValueChanged, which stores the value again and moves the track bar.
 			numericUpDownSharpness.Value = _printerConfig.Sharpness;
 			textBoxHeader.Text = _printerConfig.Header;
-			string decimals = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+			string decimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 			_printerConfig.AETitle = textBoxAETitle.Text;
 			_printerConfig.PreviewOnly = checkBoxPreviewOnly.Checked;
 			_printerConfig.Contrast = (int)numericUpDownContrast.Value;
@@ -274,7 +274,7 @@ namespace Dicom.PrintScp
 			// Both ',' and '.' are turned into the current culture's separator, so "1.20" and
 			// "1,20" both parse as 1.2 in any culture. For example, under a comma culture "1.20"
 			// becomes "1,20".
-			_printerConfig.Gamma = float.Parse(textBoxGamma.Text.Replace(",", decimals).Replace(".", decimals));
+			_printerConfig.Gamma = float.Parse(textBoxGamma.Text.Replace(",", decimalSeparator).Replace(".", decimalSeparator));
 			_printerConfig.Sharpness = (int)numericUpDownSharpness.Value;
 			_printerConfig.Header = textBoxHeader.Text;
             _printerConfig.Profile = textBoxProfilePath.Text;
@@ -413,21 +413,21 @@ namespace Dicom.PrintScp
 			// Assigning Text here re-enters this handler. The inner call completes the parse and
 			// the store before this one continues. Negative, blank or non-numeric input becomes
 			// 1.20.
-			string decimals = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+			string decimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 			float gamma;
-			if (textBoxGamma.Text.StartsWith("-") || !float.TryParse(textBoxGamma.Text.Replace(",", decimals).Replace(".", decimals), out gamma))
+			if (textBoxGamma.Text.StartsWith("-") || !float.TryParse(textBoxGamma.Text.Replace(",", decimalSeparator).Replace(".", decimalSeparator), out gamma))
 			{
 				textBoxGamma.Text = "1.20";
 			}
 
 			// 3.00 matches the track bar's Maximum of 300. Larger values would make the
 			// trackBarGamma.Value assignment below throw.
-			if (float.Parse(textBoxGamma.Text.Replace(",", decimals).Replace(".", decimals)) > 3d)
+			if (float.Parse(textBoxGamma.Text.Replace(",", decimalSeparator).Replace(".", decimalSeparator)) > 3d)
 			{
 				textBoxGamma.Text = "3.00";
 			}
 
-			_printerConfig.Gamma = float.Parse(textBoxGamma.Text.Replace(",", decimals).Replace(".", decimals));
+			_printerConfig.Gamma = float.Parse(textBoxGamma.Text.Replace(",", decimalSeparator).Replace(".", decimalSeparator));
 			// The product is truncated toward zero when cast to int, so 2.5 gives 250.
 			trackBarGamma.Value = (int)(_printerConfig.Gamma * 100d);
 		}
