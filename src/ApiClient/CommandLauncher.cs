@@ -22,7 +22,7 @@ namespace ApiClient
         /// Writes the formatter's arguments into the response file: the quoted input and source
         /// paths, then the extra arguments and the title when they are given.
         /// </summary>
-        public void BuildArgumentsWithFormatter(string title, string inputPath, string sourcePath, string arguments, string responseFilePath, IFormatProvider formatter)
+        public void WriteResponseFile(string title, string inputPath, string sourcePath, string arguments, string responseFilePath, IFormatProvider formatter)
         {
             string text = string.Format(formatter ?? CultureInfo.InvariantCulture, "\"{0}\" \"{1}\" {2} {3}", inputPath, sourcePath, arguments, title);
             File.WriteAllText(responseFilePath, text.Trim());
@@ -32,7 +32,7 @@ namespace ApiClient
         /// Runs the formatter with the response file's arguments, the output path and the key,
         /// and returns the output path once the formatter has written it.
         /// </summary>
-        public string ResolveTempPath(string responseFilePath, string outputFilePath, string key)
+        public string RunFormatter(string responseFilePath, string outputFilePath, string key)
         {
             if (string.IsNullOrWhiteSpace(_config.FormatterCommand))
                 throw new InvalidOperationException("No formatter command is configured.");

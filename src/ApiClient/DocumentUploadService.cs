@@ -64,10 +64,10 @@ namespace ApiClient
 
             try
             {
-                m_launcher.BuildArgumentsWithFormatter(string.Empty, filePath, sourcePath, string.Empty, responseFilePath, null);
+                m_launcher.WriteResponseFile(string.Empty, filePath, sourcePath, string.Empty, responseFilePath, null);
                 // Must follow the argument build, which writes the response file this call reads.
                 // The response file therefore has to survive until this call returns.
-                m_launcher.ResolveTempPath(responseFilePath, outputFilePath, sortKey);
+                m_launcher.RunFormatter(responseFilePath, outputFilePath, sortKey);
             }
             finally
             {
