@@ -30,21 +30,21 @@ namespace ApiClient
         /// Writes only on a change: adds when asked and absent, deletes when asked off and present,
         /// else does nothing.
         /// </summary>
-        public static void SetStartupEntry(string appName, bool action)
+        public static void SetStartupEntry(string appName, bool enabled)
         {
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Module.p<string>(4191331757u), true))
             {
                 // HasStartupEntry opens the key a second time while this handle is still open.
                 if (HasStartupEntry(appName))
                 {
-                    if (!action)
+                    if (!enabled)
                     {
                         key.DeleteValue(appName);
                     }
                 }
                 else
                 {
-                    if (action)
+                    if (enabled)
                     {
                         key.SetValue(appName, string.Format(Module.q<string>(3143238202u), System.Windows.Forms.Application.ExecutablePath));
                     }

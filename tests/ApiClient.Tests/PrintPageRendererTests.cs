@@ -96,7 +96,7 @@ namespace ApiClient.Tests
         }
 
         [Fact]
-        public void FilmSessionAndFilmBoxGiveThePatientOfTheFilm()
+        public void BuiltAndFoundPatientEntriesGiveThePatientOfTheFilm()
         {
             PrintPageRenderer film = Film();
             foreach (PatientEntry entry in new[] { film.BuildPatientEntry(), film.FindPatientEntry() })
